@@ -402,7 +402,7 @@ namespace CmdToolSet.ToolSet
             // unchanged.
             if (ret &&
                 (rsp_device_setting.flash_protocol_setting_type ==
-                 FlashSettingCmd_def._2_4g_flash_protocol_setting_type_t.DEVICE_PROTOCOL_FLASH_SETTING))
+                 FlashSettingCmd_def._2_4g_flash_protocol_setting_type_t._2_4G_MOUSE_PROTOCOL_FLASH_SETTING))
             {
                 Array.Copy(rsp_device_setting.dev_flash_protocol_setting.device_acc_code, device_acc_code,
                     device_acc_code.Length);
@@ -425,7 +425,7 @@ namespace CmdToolSet.ToolSet
         public bool Read_Dongle_Flash_Setting(BasicCmd_def.Cmd_target_t target, ref byte[] p0AccessCode,
             ref byte[] p1AccessCode,
             ref byte p2AccessCode, ref byte p3AccessCode, ref byte p4AccessCode, ref byte p5AccessCode,
-            uint transferType)
+            uint transferType = 0)
         {
             var rsp_dongle_settting = new FlashSettingCmd_def.Rsp_2_4g_protocol_dongle_flash_setting_read_cmd_param_t
             {
@@ -459,7 +459,7 @@ namespace CmdToolSet.ToolSet
         /// </summary>
         public bool Write_Dongle_Flash_Setting(BasicCmd_def.Cmd_target_t target, byte[] p0AccessCode,
             byte[] p1AccessCode,
-            byte p2AccessCode, byte p3AccessCode, byte p4AccessCode, byte p5AccessCode, uint transferType)
+            byte p2AccessCode, byte p3AccessCode, byte p4AccessCode, byte p5AccessCode, uint transferType = 0)
         {
             return _flashSettingCmd.Write_dongle_flash_setting(target, p0AccessCode, p1AccessCode, p2AccessCode,
                 p3AccessCode, p4AccessCode, p5AccessCode, transferType);

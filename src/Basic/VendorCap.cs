@@ -1,4 +1,3 @@
-using CmdToolSet.Assist;
 
 
 namespace CmdToolSet.ToolSet.Basic

@@ -1,6 +1,5 @@
 using System;
 using CmdToolSet.ToolSet.Def;
-using CmdToolSet.Devices;
 using CmdToolSet.ToolSet.Basic;
 using System.Runtime.InteropServices;
 namespace CmdToolSet.ToolSet.Cmd
@@ -47,15 +46,15 @@ namespace CmdToolSet.ToolSet.Cmd
         /// The reply size is taken from the runtime type of rsp, so rsp must not be null; any
         /// exception becomes a false return.
         /// </summary>
-        public static bool SendCmd_Template<T>(Func<byte[]> fill_param_func, VendorCmdManagerImp vendorcmdManager_imp, BasicCmd_def.Cmd_target_t target, BasicCmd_def.Usb_cmd_code_t cmdCode, ref T rsp, UInt32 transfer_type)
+        public static bool SendCmd_Template<T>(Func<byte[]> FillBufFunc, VendorCmdManagerImp vendorCmdManagerImp, BasicCmd_def.Cmd_target_t target, BasicCmd_def.Usb_cmd_code_t usbCmdCode, ref T rsp, UInt32 transferType)
         {
             try
             {
                 byte[] param_buf = null;
 
-                if (fill_param_func != null)
+                if (FillBufFunc != null)
                 {
-                    param_buf = fill_param_func();
+                    param_buf = FillBufFunc();
                 }
 
                 // The byte cast wraps if a reply struct is over 255 bytes.
@@ -64,19 +63,19 @@ namespace CmdToolSet.ToolSet.Cmd
                 // Parameters over 255 bytes get a wrapped length in this byte cast.
                 byte cmd_dat_len = (byte)((param_buf != null) ? param_buf.Length : 0);
 
-                // Only target 0 can use the IN/OUT transfer, chosen when transfer_type is 1.
+                // Only target 0 can use the IN/OUT transfer, chosen when transferType is 1.
                 if ((byte)target == 0)
                 {
-                    if (transfer_type == 1u)
+                    if (transferType == 1u)
                     {
-                        if (!vendorcmdManager_imp.SendVendorCmd_IN_OUT((byte)target, (byte)cmdCode, param_buf, cmd_dat_len, ref rsp_buf, rsp_sz))
+                        if (!vendorCmdManagerImp.SendVendorCmd_IN_OUT((byte)target, (byte)usbCmdCode, param_buf, cmd_dat_len, ref rsp_buf, rsp_sz))
                         {
                             return false;
                         }
                     }
                     else
                     {
-                        if (!vendorcmdManager_imp.SendVendorCmd((byte)target, (byte)cmdCode, param_buf, cmd_dat_len, ref rsp_buf, rsp_sz))
+                        if (!vendorCmdManagerImp.SendVendorCmd((byte)target, (byte)usbCmdCode, param_buf, cmd_dat_len, ref rsp_buf, rsp_sz))
                         {
                             return false;
                         }
@@ -84,7 +83,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 }
                 else
                 {
-                    if (!vendorcmdManager_imp.SendVendorCmd((byte)target, (byte)cmdCode, param_buf, cmd_dat_len, ref rsp_buf, rsp_sz))
+                    if (!vendorCmdManagerImp.SendVendorCmd((byte)target, (byte)usbCmdCode, param_buf, cmd_dat_len, ref rsp_buf, rsp_sz))
                     {
                         return false;
                     }
@@ -109,15 +108,15 @@ namespace CmdToolSet.ToolSet.Cmd
         /// <summary>
         /// Same routing as the reply form, but no reply buffer is read.
         /// </summary>
-        public static bool SendCmd_No_rsp_Template(Func<byte[]> fill_param_func, VendorCmdManagerImp vendorcmdManager_imp, BasicCmd_def.Cmd_target_t target, BasicCmd_def.Usb_cmd_code_t cmdCode, UInt32 transfer_type)
+        public static bool SendCmd_No_rsp_Template(Func<byte[]> FillBufFunc, VendorCmdManagerImp vendorCmdManagerImp, BasicCmd_def.Cmd_target_t target, BasicCmd_def.Usb_cmd_code_t usbCmdCode, UInt32 transferType)
         {
             try
             {
                 byte[] param_buf = null;
 
-                if (fill_param_func != null)
+                if (FillBufFunc != null)
                 {
-                    param_buf = fill_param_func();
+                    param_buf = FillBufFunc();
                 }
 
 
@@ -125,16 +124,16 @@ namespace CmdToolSet.ToolSet.Cmd
 
                 if ((byte)target == 0)
                 {
-                    if (transfer_type == 1u)
+                    if (transferType == 1u)
                     {
-                        if (!vendorcmdManager_imp.SendVendorCmd_IN_OUT((byte)target, (byte)cmdCode, param_buf, cmd_dat_len))
+                        if (!vendorCmdManagerImp.SendVendorCmd_IN_OUT((byte)target, (byte)usbCmdCode, param_buf, cmd_dat_len))
                         {
                             return false;
                         }
                     }
                     else
                     {
-                        if (!vendorcmdManager_imp.SendVendorCmd((byte)target, (byte)cmdCode, param_buf, cmd_dat_len))
+                        if (!vendorCmdManagerImp.SendVendorCmd((byte)target, (byte)usbCmdCode, param_buf, cmd_dat_len))
                         {
                             return false;
                         }
@@ -142,7 +141,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 }
                 else
                 {
-                    if (!vendorcmdManager_imp.SendVendorCmd((byte)target, (byte)cmdCode, param_buf, cmd_dat_len))
+                    if (!vendorCmdManagerImp.SendVendorCmd((byte)target, (byte)usbCmdCode, param_buf, cmd_dat_len))
                     {
                         return false;
                     }
@@ -157,7 +156,7 @@ namespace CmdToolSet.ToolSet.Cmd
 
         }
 
-        public static bool SendCmd_No_rsp_Template(VendorCmdManagerImp vendorcmdManager_imp, BasicCmd_def.Cmd_target_t target, BasicCmd_def.Usb_cmd_code_t cmdCode, UInt32 transfer_type)
+        public static bool SendCmd_No_rsp_Template(VendorCmdManagerImp vendorCmdManagerImp, BasicCmd_def.Cmd_target_t target, BasicCmd_def.Usb_cmd_code_t usbCmdCode, UInt32 transferType)
         {
             try
             {
@@ -169,16 +168,16 @@ namespace CmdToolSet.ToolSet.Cmd
 
                 if ((byte)target == 0)
                 {
-                    if (transfer_type == 1u)
+                    if (transferType == 1u)
                     {
-                        if (!vendorcmdManager_imp.SendVendorCmd_IN_OUT((byte)target, (byte)cmdCode, param_buf, cmd_dat_len))
+                        if (!vendorCmdManagerImp.SendVendorCmd_IN_OUT((byte)target, (byte)usbCmdCode, param_buf, cmd_dat_len))
                         {
                             return false;
                         }
                     }
                     else
                     {
-                        if (!vendorcmdManager_imp.SendVendorCmd((byte)target, (byte)cmdCode, param_buf, cmd_dat_len))
+                        if (!vendorCmdManagerImp.SendVendorCmd((byte)target, (byte)usbCmdCode, param_buf, cmd_dat_len))
                         {
                             return false;
                         }
@@ -187,7 +186,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 else
                 {
                     // Non-zero targets use the reply overload with a null buffer and zero length.
-                    if (!vendorcmdManager_imp.SendVendorCmd((byte)target, (byte)cmdCode, param_buf, cmd_dat_len, ref rsp_buf, 0))
+                    if (!vendorCmdManagerImp.SendVendorCmd((byte)target, (byte)usbCmdCode, param_buf, cmd_dat_len, ref rsp_buf, 0))
                     {
                         return false;
                     }

@@ -1,8 +1,7 @@
 using CmdToolSet.ToolSet.Basic;
 using CmdToolSet.ToolSet.Def;
-using CmdToolSet.ToolSet.Def.BasicCmd_def;
-using CmdToolSet.ToolSet.Def.DtmCmd_def;
-using USB.HID.DEVICE.CTRL;
+using static CmdToolSet.ToolSet.Def.BasicCmd_def;
+using static CmdToolSet.ToolSet.Def.DtmCmd_def;
 
 namespace CmdToolSet.ToolSet.Cmd
 {
@@ -44,7 +43,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: m_vendorcmdManager_imp,
                 target: target,
-                usbCmdCode: (BasicCmd_def.Usb_cmd_code_t)DtmCmd_def.Usb_dtm_cmd_code_t.USB_CMD_DTM_TX_ACT,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_DTM_TRANSMITTER_MODE,
                 transferType: transfer_type
             );
         }
@@ -64,7 +63,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: m_vendorcmdManager_imp,
                 target: target,
-                usbCmdCode: (BasicCmd_def.Usb_cmd_code_t)DtmCmd_def.Usb_dtm_cmd_code_t.USB_CMD_DTM_RX_ACT,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_DTM_RECEIVER_MODE,
                 transferType: transfer_type
             );
         }
@@ -78,7 +77,7 @@ namespace CmdToolSet.ToolSet.Cmd
             return BasicCmd.SendCmd_No_rsp_Template(
                 vendorCmdManagerImp: m_vendorcmdManager_imp,
                 target: target,
-                usbCmdCode: (BasicCmd_def.Usb_cmd_code_t)DtmCmd_def.Usb_dtm_cmd_code_t.USB_CMD_DTM_DEACT,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_DTM_STOP_MODE,
                 transferType: transfer_type
             );
         }

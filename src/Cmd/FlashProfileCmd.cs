@@ -1,9 +1,8 @@
 using System;
 using CmdToolSet.ToolSet.Basic;
 using CmdToolSet.ToolSet.Def;
-using CmdToolSet.ToolSet.Def.BasicCmd_def;
-using CmdToolSet.ToolSet.Def.FlashProfileCmd_def;
-using USB.HID.DEVICE.CTRL;
+using static CmdToolSet.ToolSet.Def.BasicCmd_def;
+using static CmdToolSet.ToolSet.Def.FlashProfileCmd_def;
 
 namespace CmdToolSet.ToolSet.Cmd
 {
@@ -67,7 +66,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: m_vendorcmdManager_imp,
                 target: target,
-                usbCmdCode: (BasicCmd_def.Usb_cmd_code_t)FlashProfileCmd_def.Usb_flash_setting_cmd_code_t.USB_CMD_FLASH_PROFILE_WRITE,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_FLASH_PROFILE_WRITE,
                 transferType: transfer_type
             );
         }
@@ -118,8 +117,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: m_vendorcmdManager_imp,
                 target: target,
-                usbCmdCode: (BasicCmd_def.Usb_cmd_code_t)FlashProfileCmd_def.Usb_flash_setting_cmd_code_t
-                    .USB_CMD_FLASH_DEV_CONN_PROFILE_WRITE,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_FLASH_DEV_CONN_PROFILE_WRITE,
                 transferType: transfer_type
             );
         }

@@ -1,8 +1,7 @@
 using CmdToolSet.ToolSet.Basic;
 using CmdToolSet.ToolSet.Def;
-using CmdToolSet.ToolSet.Def.BasicCmd_def;
-using CmdToolSet.ToolSet.Def.FlashSettingCmd_def;
-using USB.HID.DEVICE.CTRL;
+using static CmdToolSet.ToolSet.Def.BasicCmd_def;
+using static CmdToolSet.ToolSet.Def.FlashSettingCmd_def;
 using System;
 
 namespace CmdToolSet.ToolSet.Cmd
@@ -118,7 +117,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: target,
-                usbCmdCode: (Usb_cmd_code_t) Usb_flash_setting_cmd_code_t.USB_CMD_FLASH_SETTING_WRITE,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_FLASH_SETTING_WRITE,
                 transferType: transferType
             );
         }
@@ -157,7 +156,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: target,
-                usbCmdCode: (Usb_cmd_code_t) Usb_flash_setting_cmd_code_t.USB_CMD_FLASH_SETTING_WRITE,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_FLASH_SETTING_WRITE,
                 transferType: transferType);
         }
 
@@ -201,7 +200,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: target,
-                usbCmdCode: (Usb_cmd_code_t) Usb_flash_setting_cmd_code_t.USB_CMD_FLASH_SETTING_WRITE,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_FLASH_SETTING_WRITE,
                 transferType: transferType);
         }
     }

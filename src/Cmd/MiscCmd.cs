@@ -1,8 +1,7 @@
 using CmdToolSet.ToolSet.Basic;
 using CmdToolSet.ToolSet.Def;
-using CmdToolSet.ToolSet.Def.BasicCmd_def;
-using CmdToolSet.ToolSet.Def.MiscCmd_def;
-using USB.HID.DEVICE.CTRL;
+using static CmdToolSet.ToolSet.Def.BasicCmd_def;
+using static CmdToolSet.ToolSet.Def.MiscCmd_def;
 using System;
 
 namespace CmdToolSet.ToolSet.Cmd
@@ -54,7 +53,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 FillBufFunc: null,
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: target,
-                usbCmdCode: (Usb_cmd_code_t) Usb_misc_cmd_code_t.USB_CMD_NOTIFY_REMOTE_DEV_CMD_SEND,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_NOTIFY_REMOTE_DEV_CMD_SEND,
                 transferType: transferType);
         }
 
@@ -64,7 +63,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 FillBufFunc: null,
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: target,
-                usbCmdCode: (Usb_cmd_code_t) Usb_misc_cmd_code_t.USB_CMD_NOTIFY_REMOTE_DEV_CMD_END,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_NOTIFY_REMOTE_DEV_CMD_END,
                 transferType: transferType);
         }
 
@@ -81,7 +80,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: target,
-                usbCmdCode: (Usb_cmd_code_t) Usb_misc_cmd_code_t.USB_CMD_CLR_PAIR_PIPE,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_CLR_PAIR_PIPE,
                 transferType: transferType);
         }
 
@@ -104,7 +103,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: target,
-                usbCmdCode: (Usb_cmd_code_t) Usb_misc_cmd_code_t.USB_CMD_SET_PAIR_MODE,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_SET_PAIR_MODE,
                 transferType: transferType);
         }
 
@@ -165,7 +164,7 @@ namespace CmdToolSet.ToolSet.Cmd
             },
             vendorCmdManagerImp: _vendorCmdManagerImp,
             target: 0x00,
-            usbCmdCode: (Usb_cmd_code_t) Usb_misc_cmd_code_t.USB_CMD_SET_SC_PAIR_PASSKEY,
+            usbCmdCode: Usb_cmd_code_t.USB_CMD_SET_SC_PAIR_PASSKEY,
             transferType: transferType);
         }
         
@@ -198,7 +197,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: target,
-                usbCmdCode: (Usb_cmd_code_t) Usb_misc_cmd_code_t.USB_CMD_GPO_OPERATION,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_GPO_OPERATION,
                 transferType: transferType);
         }
 
@@ -243,7 +242,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 },
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: target,
-                usbCmdCode: (Usb_cmd_code_t) Usb_misc_cmd_code_t.USB_CMD_SET_KB_INFO,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_SET_KB_INFO,
                 transferType: transferType);
         }
 
@@ -256,7 +255,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 FillBufFunc: null,
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: (Cmd_target_t) 0x00,
-                usbCmdCode: (Usb_cmd_code_t) Usb_misc_cmd_code_t.USB_CMD_SET_REMOTE_BOOT_MODE,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_SET_BOOT_MODE,
                 transferType: transfer_type);
         }
 
@@ -269,7 +268,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 FillBufFunc: null,
                 vendorCmdManagerImp: _vendorCmdManagerImp,
                 target: (Cmd_target_t) 0x00,
-                usbCmdCode: (Usb_cmd_code_t) Usb_misc_cmd_code_t.USB_CMD_SET_REMOTE_SYS_RESET,
+                usbCmdCode: Usb_cmd_code_t.USB_CMD_SET_SYS_RESET,
                 transferType: transfer_type);
         }
     }

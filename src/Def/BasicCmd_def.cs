@@ -54,6 +54,7 @@ namespace CmdToolSet.ToolSet.Def
             USB_CMD_AES_KEY_PAIRNG = 0x64,
 
             USB_CMD_OTA = 0x65,
+            USB_CMD_SEND_OTA = 0x66,
             USB_CMD_SYNC_MODEL_INFO = 0x67,
             USB_CMD_KB_LED_ST_UPDATE = 0x68,
             USB_CMD_GET_KB_INFO = 0x69, // 2.4G dongle get kb info

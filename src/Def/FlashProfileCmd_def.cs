@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using CmdToolSet.ToolSet.Cmd;
-using CmdToolSet.ToolSet.Dongle;
 
 namespace CmdToolSet.ToolSet.Def
 {

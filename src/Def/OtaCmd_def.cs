@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using CmdToolSet.ToolSet.Cmd;
-using CmdToolSet.ToolSet.Dongle;
 
 namespace CmdToolSet.ToolSet.Def
 {
