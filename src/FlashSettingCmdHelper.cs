@@ -16,11 +16,11 @@ namespace CmdToolSet.ToolSet
 
 		/// <summary>
 		/// Copies p0P1AccessCode.Length bytes from the stored code, so the caller's array must be
-		/// no longer than 5 bytes. Returns false without reading when pipeAccessCode is above 2.
+		/// no longer than 5 bytes. Returns false without reading when pipeAccessCode is above 1.
 		/// </summary>
 		public bool FlashSetting_load_dongle_p0_p1_access_code(byte pipeAccessCode, ref byte[] p0P1AccessCode)
 		{
-			if (pipeAccessCode > 2)
+			if (pipeAccessCode > 1)
 				return false;
 
 			byte[] p0Code = new byte[5];
@@ -79,7 +79,7 @@ namespace CmdToolSet.ToolSet
 
 		public bool FlashSetting_write_dongle_p0_p1_access_code(byte pipeAccessCode, byte[] p0P1AccessCode)
 		{
-			if (pipeAccessCode > 2)
+			if (pipeAccessCode > 1)
 				return false;
 
 			byte[] p0Code = new byte[5];

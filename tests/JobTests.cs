@@ -240,8 +240,8 @@ namespace CmdToolSet.Tests
             Assert.Equal(new[] { p0, newP1 }, new[] { r0, r1 });
             Assert.Equal((0x22, 0x33, 0xA4, 0x55), (r2, r3, r4, r5));
 
-            Assert.False(helper.FlashSetting_load_dongle_p0_p1_access_code(3, ref code));
-            Assert.False(helper.FlashSetting_write_dongle_p0_p1_access_code(3, newP1));
+            Assert.False(helper.FlashSetting_load_dongle_p0_p1_access_code(2, ref code));
+            Assert.False(helper.FlashSetting_write_dongle_p0_p1_access_code(2, newP1));
             Assert.False(helper.FlashSetting_load_dongle_p2_to_p5_access_code(1, ref code4));
             Assert.False(helper.FlashSetting_write_dongle_p2_to_p5_access_code(1, 0));
         }
@@ -360,6 +360,15 @@ namespace CmdToolSet.Tests
             s.Manager.Read_Flash_Profile(Local, 0, 2, ref profile, 0);
             Assert.Equal(new byte[2], reg);
             Assert.Equal(new byte[] { 0xCC, 0xDD }, profile);
+
+            s.Manager.WriteReg(Local, Bank, 0x10, 2, new byte[] { 0xAA, 0xBB }, 0);
+            s.Manager.WriteReg(Peer, Bank, 0x10, 2, new byte[] { 0x11, 0x22 }, 0);
+            Assert.True(s.Manager.Set_sys_reset(Peer, 0));
+            byte[] peerReg = new byte[2];
+            s.Manager.ReadReg(Local, Bank, 0x10, 2, ref reg, 0);
+            s.Manager.ReadReg(Peer, Bank, 0x10, 2, ref peerReg, 0);
+            Assert.Equal(new byte[] { 0xAA, 0xBB }, reg);
+            Assert.Equal(new byte[2], peerReg);
         }
     }
 }

@@ -260,14 +260,14 @@ namespace CmdToolSet.ToolSet.Cmd
         }
 
         /// <summary>
-        /// The target parameter is ignored; value 0 is always sent.
+        /// Resets the given target, the dongle itself or a peer.
         /// </summary>
         public bool Set_sys_reset(BasicCmd_def.Cmd_target_t target, uint transfer_type)
         {
             return BasicCmd.SendCmd_No_rsp_Template(
                 FillBufFunc: null,
                 vendorCmdManagerImp: _vendorCmdManagerImp,
-                target: (Cmd_target_t) 0x00,
+                target: target,
                 usbCmdCode: Usb_cmd_code_t.USB_CMD_SET_SYS_RESET,
                 transferType: transfer_type);
         }
