@@ -86,7 +86,8 @@ namespace CmdToolSet.ToolSet
 		}
 
 		/// <summary>
-		/// Tries only the given index. On success the device is left open for later commands.
+		/// Tries only the given index. On success the device is left open for later commands; a
+		/// rejected device is closed.
 		/// </summary>
 		public unsafe bool DetectSpecificDongle(byte idx, Func<bool> chkFunc)
 		{
@@ -97,6 +98,7 @@ namespace CmdToolSet.ToolSet
 				{
 					return true;
 				}
+				_hidCmd.CloaseHid();
 			}
 			return false;
 		}

@@ -1,3 +1,4 @@
+using CmdToolSet.ToolSet.Basic;
 using CmdToolSet.ToolSet.Cmd;
 using CmdToolSet.ToolSet.Def;
 using Xunit;
@@ -6,7 +7,8 @@ using static CmdToolSet.ToolSet.Def.BasicCmd_def;
 namespace CmdToolSet.Tests
 {
     /// <summary>
-    /// The rules that every job rests on: how a reply is accepted, and what a failed transfer gives.
+    /// The rules that every job rests on: how a reply is accepted and decoded, what a failed
+    /// transfer gives, and the command thread that carries each command.
     /// </summary>
     public class RuleTests
     {
@@ -47,6 +49,33 @@ namespace CmdToolSet.Tests
             Assert.False(s.Manager.WriteReg(Cmd_target_t.LOCAL_DEVICE, Bank, 0, 6, new byte[] { 1, 2, 3, 4, 5, 6 }, 0));
             Assert.True(s.Manager.ReadReg(Cmd_target_t.LOCAL_DEVICE, Bank, 0, 5, ref read, 0));
             Assert.Equal(new byte[5], read);
+        }
+
+        [Fact]
+        public void A_model_info_reply_decodes_its_five_version_bytes()
+        {
+            byte[] reply = new byte[21];
+            reply[14] = 1; reply[18] = 5; reply[19] = 0x34; reply[20] = 0x12;
+
+            var info = (MiscCmd_def.Get_model_info_param_t)ByteStructTransformer.BytesToStruct(reply, typeof(MiscCmd_def.Get_model_info_param_t));
+
+            Assert.Equal(new byte[] { 1, 0, 0, 0, 5 }, info.ver);
+            Assert.Equal(0x1234, info.chksum);
+        }
+
+        [Fact]
+        public void The_command_thread_after_a_restart_answers_with_its_own_result()
+        {
+            var thread = new VendorCmdImpThread();
+            thread.StartThread();
+            thread.StopThread();
+            thread.StartThread();
+            var param = new VendorCmdImpThread.FuncWorkerParam();
+
+            thread.ProcessFunc((byte t, byte c, byte[] w, byte ws, uint r) => { System.Threading.Thread.Sleep(50); return true; }, ref param);
+            thread.StopThread();
+
+            Assert.True(param.Result);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace CmdToolSet.ToolSet.Basic
         }
 
         /// <summary>
-        /// Each call replaces the static remove watcher without stopping the previous one.
+        /// Each call stops the static remove watcher and replaces it.
         /// </summary>
         public void AddRemoveUSBHandler(EventArrivedEventHandler usbRemovedHandler)
         {
@@ -39,6 +39,7 @@ namespace CmdToolSet.ToolSet.Basic
                     WithinInterval = new TimeSpan(0, 0, 1),
                     Condition = "TargetInstance ISA 'Win32_USBControllerdevice'"
                 };
+                _removeWatcher?.Stop();
                 _removeWatcher = new ManagementEventWatcher(managementScope, removeQuery);
                 _removeWatcher.EventArrived += usbRemovedHandler;
                 _removeWatcher.Start();
@@ -67,6 +68,7 @@ namespace CmdToolSet.ToolSet.Basic
                     Condition = "TargetInstance ISA 'Win32_USBControllerdevice'"
                 };
 
+                _insertWatcher?.Stop();
                 _insertWatcher = new ManagementEventWatcher(managementScope, insertQuery);
                 _insertWatcher.EventArrived += usbInsertHandler;
                 _insertWatcher.Start();

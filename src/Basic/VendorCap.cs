@@ -67,6 +67,8 @@ namespace CmdToolSet.ToolSet.Basic
                     return;
                 }
             }
+            // A finished signal left by a stopped loop would release the next caller early.
+            FinishedRequestEvent.Reset();
             VendorCmdThread = new System.Threading.Thread(VendorCmdLoopThread);
             VendorCmdThread.Name = "VendorCmdThread";
             VendorCmdThread.Priority = System.Threading.ThreadPriority.AboveNormal;

@@ -113,6 +113,10 @@ namespace CmdToolSet.ToolSet.Basic
                     {
                         ret = HIDCmd.HIDWrite(target, cmdCode, sn, writeBuf, writeSz);
                     }
+                    if (!ret)
+                    {
+                        return false;
+                    }
 
                     // Short pause before polling, giving the device time to prepare the reply.
                     System.Threading.Thread.Sleep(1);
@@ -239,6 +243,10 @@ namespace CmdToolSet.ToolSet.Basic
                     else
                     {
                         ret = HIDCmd.HIDWriteFile(target, cmdCode, sn, writeBuf, writeSz);
+                    }
+                    if (!ret)
+                    {
+                        return false;
                     }
 
                     // Longer 10 ms pause before reading the input report.

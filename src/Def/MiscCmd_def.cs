@@ -167,7 +167,7 @@ namespace CmdToolSet.ToolSet.Def
             public byte type;
             public byte target;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)5)]
-            public byte ver;
+            public byte[] ver;
             public UInt16 chksum;
         }
 
