@@ -1,4 +1,5 @@
 using static CmdToolSet.ToolSet.Def.BasicCmd_def;
+using static CmdToolSet.ToolSet.Def.FlashSettingCmd_def;
 
 namespace CmdToolSet.ToolSet
 {
@@ -23,8 +24,8 @@ namespace CmdToolSet.ToolSet
 			if (pipeAccessCode > 1)
 				return false;
 
-			byte[] p0Code = new byte[5];
-			byte[] p1Code = new byte[5];
+			byte[] p0Code = new byte[FLASH_SETTING_ACCESS_CODE_MAX_SZ];
+			byte[] p1Code = new byte[FLASH_SETTING_ACCESS_CODE_MAX_SZ];
 			byte p2 = 0,
 				p3 = 0,
 				p4 = 0,
@@ -60,8 +61,8 @@ namespace CmdToolSet.ToolSet
 			if (pipeAccessCode < 2)
 				return false;
 
-			byte[] p0Code = new byte[5];
-			byte[] p1Code = new byte[5];
+			byte[] p0Code = new byte[FLASH_SETTING_ACCESS_CODE_MAX_SZ];
+			byte[] p1Code = new byte[FLASH_SETTING_ACCESS_CODE_MAX_SZ];
 			byte[] p2_p5Code = new byte[4];
 
 			bool ret = _vendorCmdManager.Read_Dongle_Flash_Setting(
@@ -82,8 +83,8 @@ namespace CmdToolSet.ToolSet
 			if (pipeAccessCode > 1)
 				return false;
 
-			byte[] p0Code = new byte[5];
-			byte[] p1Code = new byte[5];
+			byte[] p0Code = new byte[FLASH_SETTING_ACCESS_CODE_MAX_SZ];
+			byte[] p1Code = new byte[FLASH_SETTING_ACCESS_CODE_MAX_SZ];
 			byte[] p2_p5Code = new byte[4];
 
 			// The current settings are read first because the write command takes every pipe's
@@ -125,8 +126,8 @@ namespace CmdToolSet.ToolSet
 			if (pipeAccessCode < 2)
 				return false;
 
-			byte[] p0Code = new byte[5];
-			byte[] p1Code = new byte[5];
+			byte[] p0Code = new byte[FLASH_SETTING_ACCESS_CODE_MAX_SZ];
+			byte[] p1Code = new byte[FLASH_SETTING_ACCESS_CODE_MAX_SZ];
 			byte[] p2_p5Code = new byte[4];
 
 			// The write must resend every pipe's code, so the current values are read before one

@@ -279,7 +279,7 @@ namespace CmdToolSet.ToolSet
                 {
                     // Because this is a do-while, len 0 still sends one 0-byte read before the
                     // loop ends.
-                    read_len = (len > 16) ? 16u : len; // len > 16 bytes, read by 16 bytes
+                    read_len = (len > FlashProfileCmd_def.FLASH_PROFILE_MAX_SZ) ? FlashProfileCmd_def.FLASH_PROFILE_MAX_SZ : len; // len > 16 bytes, read by 16 bytes
                     if (!_flashProfileCmd.Read_flash_dev_conn_profile(target, (offset + msg_offset), read_len,
                         ref rsp_profile, transfer_type))
                     {
@@ -394,7 +394,7 @@ namespace CmdToolSet.ToolSet
             {
                 dev_flash_protocol_setting = new FlashSettingCmd_def._2_4g_device_flash_protocol_setting_t
                 {
-                    device_acc_code = new byte[5]
+                    device_acc_code = new byte[FlashSettingCmd_def.FLASH_SETTING_ACCESS_CODE_MAX_SZ]
                 }
             };
             bool ret = _flashSettingCmd.Read_dev_flash_setting(target, ref rsp_device_setting, transfer_type);
@@ -431,8 +431,8 @@ namespace CmdToolSet.ToolSet
             {
                 dongle_flash_protocol_setting = new FlashSettingCmd_def._2_4g_dongle_flash_protocol_setting_t
                 {
-                    nac_dongle_p0_acc_code = new byte[5],
-                    nac_dongle_p1_acc_code = new byte[5]
+                    nac_dongle_p0_acc_code = new byte[FlashSettingCmd_def.FLASH_SETTING_ACCESS_CODE_MAX_SZ],
+                    nac_dongle_p1_acc_code = new byte[FlashSettingCmd_def.FLASH_SETTING_ACCESS_CODE_MAX_SZ]
                 }
             };
             bool ret = _flashSettingCmd.Read_dongle_flash_setting(target, ref rsp_dongle_settting, transferType);
@@ -479,7 +479,7 @@ namespace CmdToolSet.ToolSet
                 {
                     common_flash_protocol_setting = new FlashSettingCmd_def._2_4g_common_flash_protocol_setting_t
                     {
-                        channel = new byte[12],
+                        channel = new byte[FlashSettingCmd_def.FLASH_SETTING_CHANNEL_MAX_SZ],
                         usb_setting = new FlashSettingCmd_def._Usb_related_setting_t(),
                         kb_setting = new FlashSettingCmd_def._Kb_related_setting_t
                         {

@@ -107,7 +107,7 @@ namespace CmdToolSet.ToolSet.Basic
             Hid_cmd_t hidCmd = new Hid_cmd_t()
             {
                 hid_cmd_header = new Hid_cmd_header_t(),
-                hid_cmd_param = new byte[64],
+                hid_cmd_param = new byte[MAX_BUF_SIZE],
                 target = (Cmd_target_t)target
             };
             hidCmd.hid_cmd_header.cmd_code = (Usb_cmd_code_t)cmdRaw;
@@ -198,7 +198,7 @@ namespace CmdToolSet.ToolSet.Basic
             Hid_cmd_t hidCmd = new Hid_cmd_t()
             {
                 hid_cmd_header = new Hid_cmd_header_t(),
-                hid_cmd_param = new byte[64],
+                hid_cmd_param = new byte[MAX_BUF_SIZE],
                 target = (Cmd_target_t)target
             };
             hidCmd.hid_cmd_header.cmd_code = (Usb_cmd_code_t)cmdRaw;

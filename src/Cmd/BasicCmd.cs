@@ -22,7 +22,7 @@ namespace CmdToolSet.ToolSet.Cmd
             {
                 return false;
             }
-            if ((byte)stu_param.rsp_status != 0)
+            if (stu_param.rsp_status != BasicCmd_def.Cmd_rsp_status_t.CMD_RSP_SUCCESS)
             {
                 return false;
             }
@@ -64,7 +64,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 byte cmd_dat_len = (byte)((param_buf != null) ? param_buf.Length : 0);
 
                 // Only target 0 can use the IN/OUT transfer, chosen when transferType is 1.
-                if ((byte)target == 0)
+                if (target == BasicCmd_def.Cmd_target_t.LOCAL_DEVICE)
                 {
                     if (transferType == 1u)
                     {
@@ -122,7 +122,7 @@ namespace CmdToolSet.ToolSet.Cmd
 
                 byte cmd_dat_len = (byte)((param_buf != null) ? param_buf.Length : 0);
 
-                if ((byte)target == 0)
+                if (target == BasicCmd_def.Cmd_target_t.LOCAL_DEVICE)
                 {
                     if (transferType == 1u)
                     {
@@ -166,7 +166,7 @@ namespace CmdToolSet.ToolSet.Cmd
 
                 byte cmd_dat_len = (byte)((param_buf != null) ? param_buf.Length : 0);
 
-                if ((byte)target == 0)
+                if (target == BasicCmd_def.Cmd_target_t.LOCAL_DEVICE)
                 {
                     if (transferType == 1u)
                     {

@@ -56,7 +56,7 @@ namespace CmdToolSet.ToolSet.Cmd
                     {
                         offset = offset,
                         len = len,
-                        buf = new byte[16]
+                        buf = new byte[FLASH_PROFILE_MAX_SZ]
                     };
                     // The copy starts at index 0, so a chunk at a nonzero profile offset must
                     // already sit at the start of data_buf; the offset travels separately in the
@@ -110,7 +110,7 @@ namespace CmdToolSet.ToolSet.Cmd
                     {
                         offset = offset,
                         len = len,
-                        buf = new byte[16]
+                        buf = new byte[FLASH_PROFILE_MAX_SZ]
                     };
                     data_buf.CopyTo(w.buf, 0);
                     return ByteStructTransformer.StructToBytes(w);

@@ -109,7 +109,7 @@ namespace CmdToolSet.ToolSet.Cmd
                     {
                         flash_protocol_setting_type = _2_4g_flash_protocol_setting_type_t._2_4G_MOUSE_PROTOCOL_FLASH_SETTING,
                         dev_flash_protocol_setting =
-                            new _2_4g_device_flash_protocol_setting_t {device_acc_code = new byte[5]}
+                            new _2_4g_device_flash_protocol_setting_t {device_acc_code = new byte[FLASH_SETTING_ACCESS_CODE_MAX_SZ]}
                     };
                     Array.Copy(deviceAccessCode, w.dev_flash_protocol_setting.device_acc_code,
                         w.dev_flash_protocol_setting.device_acc_code.Length);

@@ -149,7 +149,7 @@ namespace CmdToolSet.ToolSet.Cmd
         }
         
         /// <summary>
-        /// The target is the literal 0x00, not a caller-chosen value.
+        /// The target is fixed to LOCAL_DEVICE, not a caller-chosen value.
         /// </summary>
         public bool Set_sc_pair_passkey(uint passkey,uint transferType)
         {
@@ -163,7 +163,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 return ByteStructTransformer.StructToBytes(w);
             },
             vendorCmdManagerImp: _vendorCmdManagerImp,
-            target: 0x00,
+            target: Cmd_target_t.LOCAL_DEVICE,
             usbCmdCode: Usb_cmd_code_t.USB_CMD_SET_SC_PAIR_PASSKEY,
             transferType: transferType);
         }
@@ -247,14 +247,14 @@ namespace CmdToolSet.ToolSet.Cmd
         }
 
         /// <summary>
-        /// The target is fixed to value 0, and no payload is sent.
+        /// The target is fixed to LOCAL_DEVICE, and no payload is sent.
         /// </summary>
         public bool Set_boot_mode(uint transfer_type)
         {
             return BasicCmd.SendCmd_No_rsp_Template(
                 FillBufFunc: null,
                 vendorCmdManagerImp: _vendorCmdManagerImp,
-                target: (Cmd_target_t) 0x00,
+                target: Cmd_target_t.LOCAL_DEVICE,
                 usbCmdCode: Usb_cmd_code_t.USB_CMD_SET_BOOT_MODE,
                 transferType: transfer_type);
         }

@@ -28,7 +28,7 @@ namespace CmdToolSet.ToolSet.Cmd
         {
             // dataBuf[0] is read even when isContent is true, so dataBuf must never be empty or
             // null.
-            if (isContent || dataBuf[0] == 0x44)
+            if (isContent || dataBuf[0] == (byte)Ota_cmd_opcode_t.CMD_FW_PRECEDING)
             {
                 if (!BasicCmd.SendCmd_No_rsp_Template(() =>
                 {
@@ -42,19 +42,19 @@ namespace CmdToolSet.ToolSet.Cmd
                         {
                             // Content packets always carry 0x40 as their code, whatever dataBuf[0]
                             // holds.
-                            otaCmd.cmd_code = 0x40;
+                            otaCmd.cmd_code = (byte)Ota_cmd_opcode_t.CMD_FW_CONTENT;
                         }
                         else
                         {
                             otaCmd.cmd_code = dataBuf[0];
-                            if (otaCmd.cmd_code == 0x44)
+                            if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_PRECEDING)
                             {
                                 // 0x44 restarts the serial at 0 and 0x27 sets it to 1, before the
                                 // value is copied into cmd_sn below.
                                 _cmdSerial = 0;
                             }
 
-                            if (otaCmd.cmd_code == 0x27)
+                            if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_OTA_INIT_NEW)
                             {
                                 _cmdSerial = 1;
                             }
@@ -62,7 +62,7 @@ namespace CmdToolSet.ToolSet.Cmd
 
                         // Array.Copy throws if dataBuf is longer than 55 bytes; cmd_data_length is
                         // a byte, so the length is truncated above 255.
-                        otaCmd.cmd_data_buf = new byte[55];
+                        otaCmd.cmd_data_buf = new byte[OTA_DATA_MAX_LEN_LONG];
                         otaCmd.cmd_data_length = (byte)dataBuf.Length;
                         otaCmd.cmd_sn = _cmdSerial;
                         Array.Copy(dataBuf, 0, otaCmd.cmd_data_buf, 0, dataBuf.Length);
@@ -75,24 +75,24 @@ namespace CmdToolSet.ToolSet.Cmd
 
                         if (isContent)
                         {
-                            otaCmd.cmd_code = 0x40;
+                            otaCmd.cmd_code = (byte)Ota_cmd_opcode_t.CMD_FW_CONTENT;
                         }
                         else
                         {
                             otaCmd.cmd_code = dataBuf[0];
-                            if (otaCmd.cmd_code == 0x44)
+                            if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_PRECEDING)
                             {
                                 _cmdSerial = 0;
                             }
 
-                            if (otaCmd.cmd_code == 0x27)
+                            if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_OTA_INIT_NEW)
                             {
                                 _cmdSerial = 1;
                             }
                         }
 
                         // Short form: dataBuf must fit in 25 bytes or Array.Copy throws.
-                        otaCmd.cmd_data_buf = new byte[25];
+                        otaCmd.cmd_data_buf = new byte[OTA_DATA_MAX_LEN];
                         otaCmd.cmd_data_length = (byte)dataBuf.Length;
                         otaCmd.cmd_sn = _cmdSerial;
                         Array.Copy(dataBuf, 0, otaCmd.cmd_data_buf, 0, dataBuf.Length);
@@ -117,11 +117,11 @@ namespace CmdToolSet.ToolSet.Cmd
             else
             {
                 // The reply buffer is sized 25 bytes even when the long request form is used.
-                var rsp = new Rsp_ota_param_t { rsp_data_buf = new byte[25] };
+                var rsp = new Rsp_ota_param_t { rsp_data_buf = new byte[OTA_DATA_MAX_LEN] };
 
                 // 0x41 and every other code build identical packets here; both branches send
                 // USB_CMD_OTA and wait for a reply.
-                if (dataBuf[0] == 0x41)
+                if (dataBuf[0] == (byte)Ota_cmd_opcode_t.CMD_FW_CRC_CHECK)
                 {
                     if (!BasicCmd.SendCmd_Template(() =>
                     {
@@ -131,23 +131,23 @@ namespace CmdToolSet.ToolSet.Cmd
 
                             if (isContent)
                             {
-                                otaCmd.cmd_code = 0x40;
+                                otaCmd.cmd_code = (byte)Ota_cmd_opcode_t.CMD_FW_CONTENT;
                             }
                             else
                             {
                                 otaCmd.cmd_code = dataBuf[0];
-                                if (otaCmd.cmd_code == 0x44)
+                                if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_PRECEDING)
                                 {
                                     _cmdSerial = 0;
                                 }
 
-                                if (otaCmd.cmd_code == 0x27)
+                                if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_OTA_INIT_NEW)
                                 {
                                     _cmdSerial = 1;
                                 }
                             }
 
-                            otaCmd.cmd_data_buf = new byte[55];
+                            otaCmd.cmd_data_buf = new byte[OTA_DATA_MAX_LEN_LONG];
                             otaCmd.cmd_data_length = (byte)dataBuf.Length;
                             otaCmd.cmd_sn = _cmdSerial;
                             Array.Copy(dataBuf, 0, otaCmd.cmd_data_buf, 0, dataBuf.Length);
@@ -160,23 +160,23 @@ namespace CmdToolSet.ToolSet.Cmd
 
                             if (isContent)
                             {
-                                otaCmd.cmd_code = 0x40;
+                                otaCmd.cmd_code = (byte)Ota_cmd_opcode_t.CMD_FW_CONTENT;
                             }
                             else
                             {
                                 otaCmd.cmd_code = dataBuf[0];
-                                if (otaCmd.cmd_code == 0x44)
+                                if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_PRECEDING)
                                 {
                                     _cmdSerial = 0;
                                 }
 
-                                if (otaCmd.cmd_code == 0x27)
+                                if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_OTA_INIT_NEW)
                                 {
                                     _cmdSerial = 1;
                                 }
                             }
 
-                            otaCmd.cmd_data_buf = new byte[25];
+                            otaCmd.cmd_data_buf = new byte[OTA_DATA_MAX_LEN];
                             otaCmd.cmd_data_length = (byte)dataBuf.Length;
                             otaCmd.cmd_sn = _cmdSerial;
                             Array.Copy(dataBuf, 0, otaCmd.cmd_data_buf, 0, dataBuf.Length);
@@ -198,23 +198,23 @@ namespace CmdToolSet.ToolSet.Cmd
 
                             if (isContent)
                             {
-                                otaCmd.cmd_code = 0x40;
+                                otaCmd.cmd_code = (byte)Ota_cmd_opcode_t.CMD_FW_CONTENT;
                             }
                             else
                             {
                                 otaCmd.cmd_code = dataBuf[0];
-                                if (otaCmd.cmd_code == 0x44)
+                                if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_PRECEDING)
                                 {
                                     _cmdSerial = 0;
                                 }
 
-                                if (otaCmd.cmd_code == 0x27)
+                                if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_OTA_INIT_NEW)
                                 {
                                     _cmdSerial = 1;
                                 }
                             }
 
-                            otaCmd.cmd_data_buf = new byte[55];
+                            otaCmd.cmd_data_buf = new byte[OTA_DATA_MAX_LEN_LONG];
                             otaCmd.cmd_data_length = (byte)dataBuf.Length;
                             otaCmd.cmd_sn = _cmdSerial;
                             Array.Copy(dataBuf, 0, otaCmd.cmd_data_buf, 0, dataBuf.Length);
@@ -227,23 +227,23 @@ namespace CmdToolSet.ToolSet.Cmd
 
                             if (isContent)
                             {
-                                otaCmd.cmd_code = 0x40;
+                                otaCmd.cmd_code = (byte)Ota_cmd_opcode_t.CMD_FW_CONTENT;
                             }
                             else
                             {
                                 otaCmd.cmd_code = dataBuf[0];
-                                if (otaCmd.cmd_code == 0x44)
+                                if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_PRECEDING)
                                 {
                                     _cmdSerial = 0;
                                 }
 
-                                if (otaCmd.cmd_code == 0x27)
+                                if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_OTA_INIT_NEW)
                                 {
                                     _cmdSerial = 1;
                                 }
                             }
 
-                            otaCmd.cmd_data_buf = new byte[25];
+                            otaCmd.cmd_data_buf = new byte[OTA_DATA_MAX_LEN];
                             otaCmd.cmd_data_length = (byte)dataBuf.Length;
                             otaCmd.cmd_sn = _cmdSerial;
                             Array.Copy(dataBuf, 0, otaCmd.cmd_data_buf, 0, dataBuf.Length);
@@ -258,7 +258,7 @@ namespace CmdToolSet.ToolSet.Cmd
 
                 // The serial only advances on a zero reply code; a failed or non-zero reply leaves
                 // it unchanged, so a retry reuses the same serial.
-                if ((byte)rsp.rsp_code == 0)
+                if (rsp.rsp_code == Rsp_ota_code_t.ota_rsp_ok)
                 {
                     // _cmdSerial is a byte, so incrementing past 255 wraps to 0.
                     _cmdSerial++;
@@ -279,24 +279,24 @@ namespace CmdToolSet.ToolSet.Cmd
                 // otaCmd is declared outside the lambda so its cmd_code can still be read after
                 // the send to choose whether to copy the reply.
                 Cmd_ota_param_t_long otaCmd = new Cmd_ota_param_t_long();
-                var rsp = new Rsp_ota_param_t { rsp_data_buf = new byte[25] };
+                var rsp = new Rsp_ota_param_t { rsp_data_buf = new byte[OTA_DATA_MAX_LEN] };
 
                 if (!BasicCmd.SendCmd_Template(() =>
                 {
                     if (isContent)
                     {
-                        otaCmd.cmd_code = 0x40;
+                        otaCmd.cmd_code = (byte)Ota_cmd_opcode_t.CMD_FW_CONTENT;
                     }
                     else
                     {
                         otaCmd.cmd_code = dataBuf[0];
-                        if (otaCmd.cmd_code == 0x27)
+                        if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_OTA_INIT_NEW)
                         {
                             // Unlike Ota_cmd_write, code 0x27 resets the serial to 0 here.
                             _cmdSerial = 0;
                         }
                     }
-                    otaCmd.cmd_data_buf = new byte[55];
+                    otaCmd.cmd_data_buf = new byte[OTA_DATA_MAX_LEN_LONG];
                     otaCmd.cmd_data_length = (byte)dataBuf.Length;
                     otaCmd.cmd_sn = _cmdSerial;
                     Array.Copy(dataBuf, 0, otaCmd.cmd_data_buf, 0, dataBuf.Length);
@@ -307,10 +307,10 @@ namespace CmdToolSet.ToolSet.Cmd
                     return false;
                 }
 
-                if ((byte)rsp.rsp_code == 0)
+                if (rsp.rsp_code == Rsp_ota_code_t.ota_rsp_ok)
                 {
                     //æˆåŠŸ
-                    if (otaCmd.cmd_code == 0x42 || otaCmd.cmd_code == 0x23 || otaCmd.cmd_code == 0x43)
+                    if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_INIT_NEW_CHECK || otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_GET_INFO || otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_DEVICE_SCAN)
                     {
                         // readBuf ends up pointing at the reply's own array rather than a copy,
                         // and it is 25 bytes long.
@@ -326,23 +326,23 @@ namespace CmdToolSet.ToolSet.Cmd
             else
             {
                 Cmd_ota_param_t otaCmd = new Cmd_ota_param_t();
-                var rsp = new Rsp_ota_param_t { rsp_data_buf = new byte[25] };
+                var rsp = new Rsp_ota_param_t { rsp_data_buf = new byte[OTA_DATA_MAX_LEN] };
 
                 if (!BasicCmd.SendCmd_Template(() =>
                 {
                     if (isContent)
                     {
-                        otaCmd.cmd_code = 0x40;
+                        otaCmd.cmd_code = (byte)Ota_cmd_opcode_t.CMD_FW_CONTENT;
                     }
                     else
                     {
                         otaCmd.cmd_code = dataBuf[0];
-                        if (otaCmd.cmd_code == 0x27)
+                        if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_OTA_INIT_NEW)
                         {
                             _cmdSerial = 0;
                         }
                     }
-                    otaCmd.cmd_data_buf = new byte[25];
+                    otaCmd.cmd_data_buf = new byte[OTA_DATA_MAX_LEN];
                     otaCmd.cmd_data_length = (byte)dataBuf.Length;
                     otaCmd.cmd_sn = _cmdSerial;
                     Array.Copy(dataBuf, 0, otaCmd.cmd_data_buf, 0, dataBuf.Length);
@@ -353,10 +353,10 @@ namespace CmdToolSet.ToolSet.Cmd
                     return false;
                 }
 
-                if ((byte)rsp.rsp_code == 0)
+                if (rsp.rsp_code == Rsp_ota_code_t.ota_rsp_ok)
                 {
                     //æˆåŠŸ
-                    if (otaCmd.cmd_code == 0x42 || otaCmd.cmd_code == 0x23 || otaCmd.cmd_code == 0x43)
+                    if (otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_INIT_NEW_CHECK || otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_GET_INFO || otaCmd.cmd_code == (byte)Ota_cmd_opcode_t.CMD_FW_DEVICE_SCAN)
                     {
                         readBuf = rsp.rsp_data_buf;
                     }

@@ -83,7 +83,7 @@ namespace CmdToolSet.ToolSet.Cmd
                     write_bank = writeBank,
                     write_addr = writeAdd,
                     write_len = writeLen,
-                    buf = new byte[5]
+                    buf = new byte[RED_WRITE_REG_MAX_SZ]
                 };
                 // The payload buffer holds 5 bytes; CopyTo throws if data is longer, and writeLen
                 // is sent as given without being checked against data.Length.
@@ -108,7 +108,7 @@ namespace CmdToolSet.ToolSet.Cmd
                 {
                     write_addr = writeAdd,
                     write_len = writeLen,
-                    buf = new byte[5]
+                    buf = new byte[RED_WRITE_REG_MAX_SZ]
                 };
                 // Same 5-byte limit as Write_reg: data longer than 5 bytes throws inside the
                 // packet builder.
