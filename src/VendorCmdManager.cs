@@ -89,8 +89,7 @@ namespace CmdToolSet.ToolSet
         /// </summary>
         public byte GetVendorCmdDataMaxLength()
         {
-            ToolSet.VendorCmdManagerImp vendorCmdManagerImp = _vendorCmdMgrImp;
-            return vendorCmdManagerImp == null ? (byte)0 : vendorCmdManagerImp.GetVendorCmdDataMaxLength();
+            return _vendorCmdMgrImp?.GetVendorCmdDataMaxLength() ?? 0;
         }
         
         public void SetAddUSB_CB(System.Management.EventArrivedEventHandler usbInsertHandler)

@@ -12,8 +12,7 @@ namespace CmdToolSet.ToolSet.Cmd
         /// </summary>
         public static bool Paser_rsp_buf(BasicCmd_def.Usb_cmd_code_t cmdCode, byte sn, byte[] src_buf, ref byte[] param_buf, ref byte param_len)
         {
-            BasicCmd_def.Hid_cmd_rsp_header_t stu_param = new BasicCmd_def.Hid_cmd_rsp_header_t();
-            stu_param = (BasicCmd_def.Hid_cmd_rsp_header_t)ByteStructTransformer.BytesToStruct(src_buf, stu_param.GetType());
+            var stu_param = (BasicCmd_def.Hid_cmd_rsp_header_t)ByteStructTransformer.BytesToStruct(src_buf, typeof(BasicCmd_def.Hid_cmd_rsp_header_t));
             if (stu_param.hid_cmd_sn != sn)
             {
                 return false;
@@ -29,8 +28,8 @@ namespace CmdToolSet.ToolSet.Cmd
             // param_buf must already hold param_len bytes, or the copy throws.
             if (stu_param.param_len != 0)
             {
-                param_len = (byte)stu_param.param_len;
-                System.Array.Copy(src_buf, Marshal.SizeOf(typeof(BasicCmd_def.Hid_cmd_rsp_header_t)), param_buf, 0, (int)stu_param.param_len);
+                param_len = stu_param.param_len;
+                System.Array.Copy(src_buf, Marshal.SizeOf(typeof(BasicCmd_def.Hid_cmd_rsp_header_t)), param_buf, 0, stu_param.param_len);
             }
             else
             {

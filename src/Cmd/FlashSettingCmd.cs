@@ -47,8 +47,7 @@ namespace CmdToolSet.ToolSet.Cmd
             byte[] FillBufFunc()
             {
                 var w = _2_4g_flash_protocol_setting_type_t._2_4G_MOUSE_PROTOCOL_FLASH_SETTING;
-                var buffer = new byte[1] {(byte) w};
-                return buffer;
+                return new byte[1] {(byte) w};
             }
             /* 获取鼠标配对时freemouse协议的配置 */
             return BasicCmd.SendCmd_Template(
@@ -64,8 +63,7 @@ namespace CmdToolSet.ToolSet.Cmd
             byte[] FillBufFunc()
             {
                 var w = _2_4g_flash_protocol_setting_type_t.DONGLE_PROTOCOL_FLASH_SETTING;
-                var buffer = new byte[1] {(byte) w};
-                return buffer;
+                return new byte[1] {(byte) w};
             }
             /* 获取studio配对时dongle端freemouse协议的配置 */
             return BasicCmd.SendCmd_Template(
@@ -83,8 +81,7 @@ namespace CmdToolSet.ToolSet.Cmd
             byte[] FillBufFunc()
             {
                 var w = _2_4g_flash_protocol_setting_type_t.COMMON_PROTOCOL_FLASH_SETTING;
-                var buffer = new byte[1] {(byte) w};
-                return buffer;
+                return new byte[1] {(byte) w};
             }
             // Same command code as the mouse and dongle reads; only the type byte differs.
             return BasicCmd.SendCmd_Template(

@@ -104,7 +104,7 @@ namespace CmdToolSet.ToolSet.Def
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public class Cmd_set_kb_info_t
         {
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)2)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
             public byte[] keyboard_paring_key;
             public byte kb_language;
         }
@@ -113,7 +113,7 @@ namespace CmdToolSet.ToolSet.Def
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public class Rsp_cmd_get_kb_info_t
         {
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)2)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
             public byte[] keyboard_paring_key;
             public byte kb_language;
         }
@@ -162,11 +162,11 @@ namespace CmdToolSet.ToolSet.Def
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public class Get_model_info_param_t
         {
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)12)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 12)]
             public byte[] name;
             public byte type;
             public byte target;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)5)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 5)]
             public byte[] ver;
             public UInt16 chksum;
         }
